@@ -129,7 +129,7 @@ namespace Telnoto.FeedReader
         {
             var target = PresentationSource.FromVisual(window).CompositionTarget;
             Matrix toDevice = target.TransformToDevice;
-            int width = (int)Math.Round(window.ActualWidth * toDevice.M11);
+            int width = (int)Math.Round(window.Width * toDevice.M11);
             int screenWidth = (int)Math.Round(SystemParameters.PrimaryScreenWidth * toDevice.M11);
 
             var data = NewAppBarData(window);
