@@ -117,10 +117,10 @@ namespace Telnoto.FeedReader
         /// </summary>
         private void _hypTitle_Click(object sender, RoutedEventArgs e)
         {
-            var deGrid = (sender as FrameworkContentElement).DataContext as FeedItem;
+            var feedItem = (sender as FrameworkContentElement).DataContext as FeedItem;
             _detailPopup.IsOpen = false;
 
-            var uri = deGrid.Url;
+            var uri = feedItem.Url;
 
             if (!uri.IsAbsoluteUri)
             {
