@@ -203,7 +203,7 @@ namespace Telnoto.FeedReader
                 _txtSearch.Text = String.Empty;
                 ((System.Windows.Data.CollectionViewSource)this.FindResource("FeedItems")).View.Refresh();
             }
-            else if (e.Key == Key.Return || e.Key == Key.Return)
+            else if (e.Key == Key.Return)
             {
                 ((System.Windows.Data.CollectionViewSource)this.FindResource("FeedItems")).View.Refresh();
             }
