@@ -45,10 +45,9 @@ namespace Telnoto.FeedReader
 
             // The style is read, modified and written back. OR-ing in the flag keeps every bit
             // that is already set.
-            IntPtr extendedStylePtr = WinAPI.GetWindowLong(sourceHandle, -20);
-            int extendedStyleValue = (int)extendedStylePtr;
-            extendedStyleValue |= 0x00000080;
-            WinAPI.SetWindowLong(sourceHandle, -20, (IntPtr)extendedStyleValue);
+            int extendedStyle = (int)WinAPI.GetWindowLong(sourceHandle, -20);
+            extendedStyle |= 0x00000080;
+            WinAPI.SetWindowLong(sourceHandle, -20, (IntPtr)extendedStyle);
 
             // Always checks at every start. OnceAWeek compares calendar dates only, so a check
             // last Monday at 23:00 is due again from next Monday at 00:00 (7 days).

@@ -160,9 +160,7 @@ namespace Telnoto.FeedReader.Entities
             settings.CloseOutput = true;
             settings.Encoding = Encoding.UTF8;
             settings.Indent = true;
-            XmlWriter writer = XmlWriter.Create(CONF_FILE, settings);
-
-            using (writer)
+            using (XmlWriter writer = XmlWriter.Create(CONF_FILE, settings))
             {
                 var serializer = new XmlSerializer(typeof(Configuration));
                 serializer.Serialize(writer, this);
