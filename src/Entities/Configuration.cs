@@ -37,23 +37,23 @@ namespace Telnoto.FeedReader.Entities
         static Configuration()
         {
             // Create folder if needed
-            var confFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            confFile = Path.Combine(confFile, "Telnoto");
+            var confFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            confFolder = Path.Combine(confFolder, "Telnoto");
 
-            if (!Directory.Exists(confFile))
+            if (!Directory.Exists(confFolder))
             {
-                Directory.CreateDirectory(confFile);
+                Directory.CreateDirectory(confFolder);
             }
 
-            confFile = Path.Combine(confFile, "FeedReader");
+            confFolder = Path.Combine(confFolder, "FeedReader");
 
-            if (!Directory.Exists(confFile))
+            if (!Directory.Exists(confFolder))
             {
-                Directory.CreateDirectory(confFile);
+                Directory.CreateDirectory(confFolder);
             }
 
             // Define the path of the configuration file
-            CONF_FILE = Path.Combine(confFile, "config.xml");
+            CONF_FILE = Path.Combine(confFolder, "config.xml");
 
             Instance = Load();
         }
